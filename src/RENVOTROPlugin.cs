@@ -13,6 +13,7 @@ using Resto.Front.Api.Attributes;
 using LormeDor.Plugins.CalleLio.Properties;
 using Resto.Front.Api.UI;
 using System.IO;
+using LormeDor.Plugins.CalleLio.WPFs;
 
 namespace LormeDor.Plugins.CalleLio
 {
@@ -43,6 +44,7 @@ namespace LormeDor.Plugins.CalleLio
                 // Subscriptions go on a stack so Dispose releases them in the reverse order of
                 // registration.
                 _subscriptions.Push(PluginContext.Notifications.CafeSessionClosing.Subscribe(CloseCafeSession));
+                _subscriptions.Push(PluginContext.Operations.AddButtonToPluginsMenu("RENVOTRO payment sum", ShowPaymentSumWPF.ShowPopup));
                 _subscriptions.Push(PluginContext.Operations.RegisterPaymentSystem(_paymentProcessor, false));
                 _subscriptions.Push(PluginContext.Operations.RegisterChequeTaskProcessor(_chequeProcessor));
             }
@@ -58,9 +60,8 @@ namespace LormeDor.Plugins.CalleLio
 
         private void CloseCafeSession((IReceiptPrinter, IViewManager) obj)
         {
-            // Opens the file in append mode, so each cafe session close adds one empty line and
-            // never truncates it.
-            using (var writer = new StreamWriter(Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "ordersCash.json"), true))
+            // Overwrites the file, so each cafe session close resets it to one empty line.
+            using (var writer = new StreamWriter(Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "ordersCash.json"), false))
             {
                 writer.WriteLine("");
             }

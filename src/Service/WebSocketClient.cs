@@ -18,7 +18,7 @@ namespace LormeDor.Plugins.CalleLio.Service
     public class WebSocketClient
     {
         private static ClientWebSocket _webSocket;
-        private readonly string _url = "ws://localhost:5000/messages";
+        private readonly string _url = Properties.AppSettings.Default.Address;
         public string CurrentMessage;
         public string ApprovedCallBackMessage;
 
@@ -126,9 +126,8 @@ namespace LormeDor.Plugins.CalleLio.Service
         public void Reconnect()
         {
             ConnectCOMRequest comMode;
-            // Switches to the other mode: when TCP is set it sends a COM connect, otherwise a TCP
-            // connect.
-            if (Properties.AppSettings.Default.WorkViaTCP)
+            // Reconnects in the configured mode, as StartWS connects.
+            if (!Properties.AppSettings.Default.WorkViaTCP)
             {
                 comMode = new ConnectCOMRequest()
                 {

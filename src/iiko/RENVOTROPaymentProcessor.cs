@@ -132,9 +132,8 @@ namespace LormeDor.Plugins.CalleLio.iiko
                 sum = order.ResultSum - order.ProcessedPaymentsSum;
 
                 // The order's open time becomes the ECR number, e.g. 03:07:09.45 PM on 5 Jan 2024
-                // gives "01052024030709" followed by "45"; "hh" is the 12-hour clock, so morning
-                // and afternoon times can produce the same value.
-                string ecrNum = order.OpenTime.ToString(@"MMddyyyyhhmmssff");
+                // gives "01052024150709" followed by "45" (24-hour clock).
+                string ecrNum = order.OpenTime.ToString(@"MMddyyyyHHmmssff");
                 PluginContext.Log.Info("ECRNumber : " + ecrNum);
 
                 var purchaseRequest = new PurchaseRequest
