@@ -111,7 +111,7 @@ namespace Bridge
                 .Substring("Sec-WebSocket-Key:".Length).Trim();
         }
 
-        public IEnumerable<string> Answer(string text)
+        private IEnumerable<string> Answer(string text)
         {
             JObject request;
             try

@@ -121,19 +121,12 @@ namespace Resto.Front.Api
 
         public void AuthenticateByPin(string pin) => Log.Info("Signed in by PIN");
 
-        public IDisposable RegisterPaymentSystem(IPaymentProcessor paymentProcessor, bool isPrimary)
-        {
-            CheckLicense();
-            return Disposable.Empty;
-        }
+        public IDisposable RegisterPaymentSystem(IPaymentProcessor paymentProcessor, bool isPrimary) => RefuseUnlicensed();
 
-        public IDisposable RegisterChequeTaskProcessor(IChequeTaskProcessor chequeTaskProcessor)
-        {
-            CheckLicense();
-            return Disposable.Empty;
-        }
+        public IDisposable RegisterChequeTaskProcessor(IChequeTaskProcessor chequeTaskProcessor) => RefuseUnlicensed();
 
-        private static void CheckLicense() =>
+        /// <summary>The licence check of the licensed calls: the plug-in's module is not licensed here.</summary>
+        private static IDisposable RefuseUnlicensed() =>
             throw new LicenseRestrictionException("The plug-in's licence module is not licensed on this front");
 
         public IDisposable AddButtonToPluginsMenu(string caption, Action<(IViewManager, IReceiptPrinter)> callback)
