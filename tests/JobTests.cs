@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Bridge;
 using LormeDor.Plugins.CalleLio.iiko;
 using LormeDor.Plugins.CalleLio.Properties;
 using LormeDor.Plugins.CalleLio.Service;
@@ -14,42 +15,67 @@ namespace LormeDor.Plugins.CalleLio.Tests
     // behind it: the client and processors are made as the plug-in's constructor makes them.
     public class JobTests
     {
-        private static (FrontHost, RENVOTROPaymentProcessor, Order, PaymentDataContext) Payment(decimal resultSum)
+        private static (FrontHost, WebSocketClient, RENVOTROPaymentProcessor, Order, PaymentDataContext) Payment()
         {
             var front = Host.NewFront();
             WebSocketClient.StartWS(out var ws);
-            var order = new Order { Number = 7, ResultSum = resultSum, ProcessedPaymentsSum = 100.00m, OpenTime = new DateTime(2026, 12, 13, 15, 7, 9, 450) };
+            var order = new Order { Number = 7, OpenTime = new DateTime(2026, 12, 13, 15, 7, 9, 450) };
             front.Orders.Add(order);
-            return (front, new RENVOTROPaymentProcessor(ws), order, new PaymentDataContext());
+            return (front, ws, new RENVOTROPaymentProcessor(ws), order, new PaymentDataContext());
         }
 
         [Fact]
-        public void Approved_card_payment_reports_the_card_and_prints_the_customer_slip()
+        public void Approved_card_payment_of_part_of_the_bill_charges_that_part_reports_the_card_and_prints_the_slip()
         {
-            var (front, processor, order, context) = Payment(150.00m);
+            var (front, _, processor, order, context) = Payment();
 
             processor.CollectData(order.Id, Guid.Empty, null, front.ReceiptPrinter, null, context);
-            processor.Pay(150.00m, order, null, Guid.NewGuid(), null, null, front, front.ReceiptPrinter, null, context);
+            processor.Pay(30.00m, order, new PaymentItem { Sum = 30.00m }, Guid.NewGuid(), null, null, front, front.ReceiptPrinter, null, context);
 
             Assert.Equal(("476173******0119", "VISA"), context.InfoForReports.Single());
             var slip = front.Printed.Single().Elements().Select(element => element.Value).ToList();
-            Assert.Contains(slip, line => line.StartsWith("AMOUNT ") && line.EndsWith(" 50.00"));
+            Assert.Contains(slip, line => line.StartsWith("AMOUNT ") && line.EndsWith(" 30.00"));
             Assert.Contains(slip, line => line.StartsWith("ECR NO ") && line.EndsWith(" 1213202615070945"));
         }
 
         [Fact]
-        public void Declined_card_payment_fails_and_prints_nothing()
+        public void Declined_card_payment_fails_with_the_terminal_reply_and_prints_nothing()
         {
-            var (front, processor, order, context) = Payment(100000.00m);
+            var (front, _, processor, order, context) = Payment();
 
             processor.CollectData(order.Id, Guid.Empty, null, front.ReceiptPrinter, null, context);
             var failure = Assert.Throws<PaymentActionFailedException>(() =>
-                processor.Pay(0, order, null, Guid.NewGuid(), null, null, front, front.ReceiptPrinter, null, context));
+                processor.Pay(5000.00m, order, new PaymentItem { Sum = 5000.00m }, Guid.NewGuid(), null, null, front, front.ReceiptPrinter, null, context));
 
-            Assert.Equal("Unable to complete transaction. Please use another form of payment", failure.Message);
-            Assert.Contains(front.Log.Lines, line => line.Contains("\"Status\":\"DECLINED\""));
+            Assert.Contains("\"Status\":\"DECLINED\"", failure.Message);
             Assert.Empty(front.Printed);
             Assert.Empty(context.InfoForReports);
+        }
+
+        [Fact]
+        public void Card_payment_with_no_terminal_result_within_the_configured_timeout_fails()
+        {
+            new BridgeServer(5002, 1000.00m, TimeSpan.FromSeconds(2)).Start();
+            var (address, paymentTimeout) = (AppSettings.Default.Address, AppSettings.Default.PaymentTimeout);
+            AppSettings.Default.Address = "ws://localhost:5002/messages";
+            AppSettings.Default.PaymentTimeout = 1;
+            try
+            {
+                var (front, ws, processor, order, context) = Payment();
+
+                processor.CollectData(order.Id, Guid.Empty, null, front.ReceiptPrinter, null, context);
+                var failure = Assert.Throws<PaymentActionFailedException>(() =>
+                    processor.Pay(30.00m, order, new PaymentItem { Sum = 30.00m }, Guid.NewGuid(), null, null, front, front.ReceiptPrinter, null, context));
+
+                Assert.Equal("Timeout issue, try again!", failure.Message);
+                Assert.Empty(front.Printed);
+                Host.WaitFor(() => ws.CurrentMessage.Contains("APPROVED"));
+            }
+            finally
+            {
+                AppSettings.Default.Address = address;
+                AppSettings.Default.PaymentTimeout = paymentTimeout;
+            }
         }
 
         [Fact]

@@ -127,9 +127,9 @@ namespace LormeDor.Plugins.CalleLio.iiko
             {
                 operationService.AuthenticateByPin("PIN_PLACEHOLDER");
 
-                // The incoming sum is overwritten with what is still unpaid on the order, e.g.
-                // 150.00 total minus 100.00 already paid sends 50.00.
-                sum = order.ResultSum - order.ProcessedPaymentsSum;
+                // The terminal is asked for the payment item's amount, so paying 30.00 of a bill by
+                // card sends 30.00.
+                sum = paymentItem.Sum;
 
                 // The order's open time becomes the ECR number, e.g. 03:07:09.45 PM on 5 Jan 2024
                 // gives "01052024150709" followed by "45" (24-hour clock).
@@ -170,9 +170,8 @@ namespace LormeDor.Plugins.CalleLio.iiko
 
                 timer.Stop();
 
-                // The 32-second limit is separate from _paymentTimeout, so a terminal result that
-                // arrives after 32 seconds is still treated as a timeout.
-                if (timer.Elapsed.TotalSeconds > 32)
+                // A wait that ran past _paymentTimeout ended with no terminal result.
+                if (timer.Elapsed.TotalSeconds > _paymentTimeout)
                 {
                     throw new SaabPaymentFailedException("Timeout issue, try again!");
                 }
@@ -190,7 +189,7 @@ namespace LormeDor.Plugins.CalleLio.iiko
                 {
                     PluginContext.Operations.AddWarningMessage("Can't get successful answer from terminal, please try ti reboot terminal and repeat!", "RENVOTRO");
                     PluginContext.Log.Warn("Can't get successful answer from terminal, please try ti reboot terminal and repeat!");
-                    throw new PaymentActionFailedException("Terminal error. Please check terminal connection");
+                    throw new SaabPaymentFailedException("Terminal error. Please check terminal connection");
                 }
 
                 if (_ws.CurrentMessage.Contains("USER_CANCELLED_AND_TIMEOUT") ||
@@ -199,11 +198,11 @@ namespace LormeDor.Plugins.CalleLio.iiko
                     _ws.CurrentMessage.Contains("BUSY"))
                 {
                     // The terminal's raw message becomes the text the cashier sees.
-                    throw new PaymentActionFailedException(_ws.CurrentMessage);
+                    throw new SaabPaymentFailedException(_ws.CurrentMessage);
                 }
 
                 // Card details and the receipt are handled only when an approved callback has been
-                // captured; otherwise Pay returns without error.
+                // captured; otherwise the payment fails.
                 if (!string.IsNullOrEmpty(_ws.ApprovedCallBackMessage))
                 {
 
@@ -236,6 +235,10 @@ namespace LormeDor.Plugins.CalleLio.iiko
                     PluginContext.Log.Info($@"Added payment sum. OrderId '{order.Id}'. OrderNumber '{order.Number}'. Sum '{sum}'.");
                     // Cleared so the next payment cannot reuse this approval.
                     _ws.ApprovedCallBackMessage = string.Empty;
+                }
+                else
+                {
+                    throw new SaabPaymentFailedException("Terminal error. Please check terminal connection");
                 }
             }
             catch (SaabPaymentFailedException e)

@@ -27,11 +27,14 @@ namespace Bridge
         private int _stan;
         private int _batchCount;
         private decimal _batchTotal;
+        private readonly TimeSpan _cardDelay;
 
-        public BridgeServer(int port, decimal balance)
+        /// <param name="cardDelay">How long the customer takes to present the card for a purchase.</param>
+        public BridgeServer(int port, decimal balance, TimeSpan cardDelay = default)
         {
             _listener = new TcpListener(IPAddress.Loopback, port);
             _balance = balance;
+            _cardDelay = cardDelay;
         }
 
         public static void Main(string[] args)
@@ -151,6 +154,7 @@ namespace Bridge
 
         private string Purchase(JObject request)
         {
+            Thread.Sleep(_cardDelay);
             var amount = decimal.Parse((string)request["Amount"], CultureInfo.CurrentCulture);
             var ecrNumber = (string)request["ECRNumber"];
             if (amount > _balance)

@@ -88,15 +88,16 @@ namespace Resto.Front.Api.Data.Orders
     {
         Guid Id { get; }
         int Number { get; }
-        decimal ResultSum { get; }
-        decimal ProcessedPaymentsSum { get; }
         DateTime OpenTime { get; }
     }
 }
 
 namespace Resto.Front.Api.Data.Payments
 {
-    public interface IPaymentItem { }
+    public interface IPaymentItem
+    {
+        decimal Sum { get; }
+    }
 }
 
 namespace Resto.Front.Api.Data.Organization

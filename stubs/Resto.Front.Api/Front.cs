@@ -9,6 +9,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using System.Xml.Linq;
 using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Data.Print;
 using Resto.Front.Api.Devices;
 using Resto.Front.Api.Exceptions;
@@ -58,9 +59,12 @@ namespace Resto.Front.Api
     {
         public Guid Id { get; set; } = Guid.NewGuid();
         public int Number { get; set; }
-        public decimal ResultSum { get; set; }
-        public decimal ProcessedPaymentsSum { get; set; }
         public DateTime OpenTime { get; set; }
+    }
+
+    public class PaymentItem : IPaymentItem
+    {
+        public decimal Sum { get; set; }
     }
 
     public class PaymentDataContext : IPaymentDataContext
