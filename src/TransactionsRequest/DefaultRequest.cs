@@ -100,11 +100,8 @@ namespace LormeDor.Plugins.CalleLio.TransactionsRequest
         [JsonProperty("Event")]
         public string Event = "TRANSACTION";
 
-        /// <summary>
-        /// This has the same Operation value as SubscriptionPurchaseRequest.
-        /// </summary>
         [JsonProperty("Operation")]
-        public string Operation = "PURCHASE_WITH_SUBSCRIPTION";
+        public string Operation = "PURCHASE_WITH_CASHBACK";
 
         [JsonProperty("PrintSettings")]
         public string PrintSettings = "0";
