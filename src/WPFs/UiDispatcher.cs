@@ -7,7 +7,8 @@ namespace LormeDor.Plugins.CalleLio.WPFs
 {
     /// <summary>
     /// Plugins have no WPF Application of their own. The static constructor starts one on a
-    /// dedicated STA thread the first time this type is used.
+    /// dedicated background STA thread the first time this type is used, so it does not keep the
+    /// process alive.
     /// </summary>
     public class UiDispatcher
     {
@@ -52,6 +53,7 @@ namespace LormeDor.Plugins.CalleLio.WPFs
                 });
 
                 uiThread.SetApartmentState(ApartmentState.STA);
+                uiThread.IsBackground = true;
                 uiThread.Start();
 
                 // Blocks until Startup fires, so Application.Current is set before any callback is
