@@ -233,10 +233,10 @@ namespace LormeDor.Plugins.CalleLio
                     stringBuilder.Append(new string(' ', indent) + node.InnerText);
 
                 if (node.Name.ToLowerInvariant() == "a")
-                    stringBuilder.Append("\r\n" + node.Attributes["href"].Value + "\r\n");
+                    stringBuilder.Append("\r\n" + node.Attributes["href"]?.Value + "\r\n");
 
                 // Image sources are written out too, except those ending in invis.gif.
-                if (node.Name.ToLowerInvariant() == "img" && !node.Attributes["src"].Value.EndsWith("invis.gif"))
+                if (node.Name.ToLowerInvariant() == "img" && node.Attributes["src"]?.Value.EndsWith("invis.gif") == false)
                     stringBuilder.Append("\r\n" + node.Attributes["src"].Value + "\r\n");
 
                 if (endTags.Contains(node.Name.ToLowerInvariant()))
