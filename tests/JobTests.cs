@@ -15,22 +15,29 @@ namespace LormeDor.Plugins.CalleLio.Tests
     // behind it: the client and processors are made as the plug-in's constructor makes them.
     public class JobTests
     {
-        private static (FrontHost, WebSocketClient, RENVOTROPaymentProcessor, Order, PaymentDataContext) Payment()
+        /// <summary>An order, and a pay action that collects the data and pays a card sum of it as the front does.</summary>
+        private static (FrontHost, WebSocketClient, Action<decimal>, PaymentDataContext) Payment()
         {
             var front = Host.NewFront();
             WebSocketClient.StartWS(out var ws);
             var order = new Order { Number = 7, OpenTime = new DateTime(2026, 12, 13, 15, 7, 9, 450) };
             front.Orders.Add(order);
-            return (front, ws, new RENVOTROPaymentProcessor(ws), order, new PaymentDataContext());
+            var processor = new RENVOTROPaymentProcessor(ws);
+            var context = new PaymentDataContext();
+            void Pay(decimal sum)
+            {
+                processor.CollectData(order.Id, Guid.Empty, null, front.ReceiptPrinter, null, context);
+                processor.Pay(sum, order, new PaymentItem { Sum = sum }, Guid.NewGuid(), null, null, front, front.ReceiptPrinter, null, context);
+            }
+            return (front, ws, Pay, context);
         }
 
         [Fact]
         public void Approved_card_payment_of_part_of_the_bill_charges_that_part_reports_the_card_and_prints_the_slip()
         {
-            var (front, _, processor, order, context) = Payment();
+            var (front, _, pay, context) = Payment();
 
-            processor.CollectData(order.Id, Guid.Empty, null, front.ReceiptPrinter, null, context);
-            processor.Pay(30.00m, order, new PaymentItem { Sum = 30.00m }, Guid.NewGuid(), null, null, front, front.ReceiptPrinter, null, context);
+            pay(30.00m);
 
             Assert.Equal(("476173******0119", "VISA"), context.InfoForReports.Single());
             var slip = front.Printed.Single().Elements().Select(element => element.Value).ToList();
@@ -41,11 +48,9 @@ namespace LormeDor.Plugins.CalleLio.Tests
         [Fact]
         public void Declined_card_payment_fails_with_the_terminal_reply_and_prints_nothing()
         {
-            var (front, _, processor, order, context) = Payment();
+            var (front, _, pay, context) = Payment();
 
-            processor.CollectData(order.Id, Guid.Empty, null, front.ReceiptPrinter, null, context);
-            var failure = Assert.Throws<PaymentActionFailedException>(() =>
-                processor.Pay(5000.00m, order, new PaymentItem { Sum = 5000.00m }, Guid.NewGuid(), null, null, front, front.ReceiptPrinter, null, context));
+            var failure = Assert.Throws<PaymentActionFailedException>(() => pay(5000.00m));
 
             Assert.Contains("\"Status\":\"DECLINED\"", failure.Message);
             Assert.Empty(front.Printed);
@@ -61,11 +66,9 @@ namespace LormeDor.Plugins.CalleLio.Tests
             AppSettings.Default.PaymentTimeout = 1;
             try
             {
-                var (front, ws, processor, order, context) = Payment();
+                var (front, ws, pay, _) = Payment();
 
-                processor.CollectData(order.Id, Guid.Empty, null, front.ReceiptPrinter, null, context);
-                var failure = Assert.Throws<PaymentActionFailedException>(() =>
-                    processor.Pay(30.00m, order, new PaymentItem { Sum = 30.00m }, Guid.NewGuid(), null, null, front, front.ReceiptPrinter, null, context));
+                var failure = Assert.Throws<PaymentActionFailedException>(() => pay(30.00m));
 
                 Assert.Equal("Timeout issue, try again!", failure.Message);
                 Assert.Empty(front.Printed);
