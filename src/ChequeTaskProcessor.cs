@@ -89,7 +89,7 @@ namespace LormeDor.Plugins.CalleLio
             Reconcilation reconcilationRequest = new Reconcilation();
             // The send blocks until written, but the terminal's reply is not awaited here; it
             // arrives later through the client's message loop.
-            _ws.SendWSRequestAsync(JsonConvert.SerializeObject(reconcilationRequest));
+            _ws.SendWSRequest(JsonConvert.SerializeObject(reconcilationRequest));
         }
 
         public static void PrintCheque(string chequeText, IPrinterRef printerRef)

@@ -169,7 +169,7 @@ namespace LormeDor.Plugins.CalleLio.Service
             source.SetLength(0);
         }
 
-        public void SendWSRequestAsync(string message)
+        public void SendWSRequest(string message)
         {
             // Clears the last reply first, so a later non-empty CurrentMessage belongs to this
             // request.

@@ -146,9 +146,9 @@ namespace LormeDor.Plugins.CalleLio.iiko
                 // settings are not sent.
                 TransactionHelper.SetPurchasePrintSettings(purchaseRequest);
 
-                // The send is not awaited; the loop below polls CurrentMessage for the reply
-                // instead.
-                _ws.SendWSRequestAsync(JsonConvert.SerializeObject(purchaseRequest));
+                // The send blocks until written, but the reply is not awaited; the loop below polls
+                // CurrentMessage for it.
+                _ws.SendWSRequest(JsonConvert.SerializeObject(purchaseRequest));
 
                 var timer = new Stopwatch();
                 timer.Start();
