@@ -79,7 +79,7 @@ namespace LormeDor.Plugins.CalleLio.Service
         {
             try
             {
-                using (var asd = new MemoryStream())
+                using (var messageStream = new MemoryStream())
                 {
                     // Loops while the socket is open. A closed socket ends the loop and nothing
                     // restarts it.
@@ -95,13 +95,13 @@ namespace LormeDor.Plugins.CalleLio.Service
 
                             // Fragments are gathered until EndOfMessage so a long slip arrives as
                             // one message.
-                            asd.Write(segment.Array, segment.Offset, result.Count);
+                            messageStream.Write(segment.Array, segment.Offset, result.Count);
                         
                         } while (!result.EndOfMessage);
 
                         if (result.MessageType == WebSocketMessageType.Text)
                         {
-                            string currentText = Encoding.UTF8.GetString(asd.ToArray());
+                            string currentText = Encoding.UTF8.GetString(messageStream.ToArray());
                             // Only a reply that has both markers is kept as the approved callback;
                             // other replies only replace CurrentMessage.
                             if(currentText.Contains("APPROVED") && currentText.Contains("ECRReferenceNumber"))
@@ -112,7 +112,7 @@ namespace LormeDor.Plugins.CalleLio.Service
                             CurrentMessage = currentText;
                             // The stream is reset after each text message, so messages never run
                             // together.
-                            ClearBuffer(asd);
+                            ClearBuffer(messageStream);
                         }
                     }
                 }
