@@ -21,7 +21,6 @@ using System.Xml.Linq;
 using HtmlDocument = HtmlAgilityPack.HtmlDocument;
 using LormeDor.Plugins.CalleLio.Properties;
 using Task = System.Threading.Tasks.Task;
-using static System.Collections.Specialized.BitVector32;
 
 namespace LormeDor.Plugins.CalleLio
 {
@@ -109,17 +108,15 @@ namespace LormeDor.Plugins.CalleLio
                 // Lines are trimmed at the end so trailing spaces and a carriage return from a
                 // CRLF slip do not count towards the width in CreateSpace.
                 List<string> splitted = chequeText.Split('\n').ToList();
-                IPrinterRef printer = printerRef;
                 string[] lines = new string[splitted.Count];
                 for (int i = 0; i < splitted.Count;i++)
                 {
-                    string line = splitted[i].TrimEnd();
-                    lines[i] = line;
+                    lines[i] = splitted[i].TrimEnd();
                 }
 
 
 
-                if (printer == null)
+                if (printerRef == null)
                 {
                     PluginContext.Operations.AddNotificationMessage("Cheque printing error, printer not found", "RENVOTRO plugin", null);
                     PluginContext.Log.Warn($"Cheque printing error, printer not found");
@@ -130,8 +127,6 @@ namespace LormeDor.Plugins.CalleLio
                     // The layout expects at least 46 lines (indexes 0 to 45); a shorter slip
                     // throws IndexOutOfRangeException, which the catch below logs without printing
                     // anything.
-                    XElement newline = new XElement("np");
-
                     printerTask.Add(new XElement("center", lines[0]));
                     printerTask.Add(new XElement("center", lines[1]));
                     printerTask.Add(new XElement("center", lines[2]));
@@ -167,7 +162,7 @@ namespace LormeDor.Plugins.CalleLio
                     printerTask.Add(new XElement("center", lines[44]));
                     printerTask.Add(new XElement("center", lines[45]));
 
-                    PluginContext.Operations.Print(printer, printerTask, false);
+                    PluginContext.Operations.Print(printerRef, printerTask, false);
                     PluginContext.Log.Info($"Cheque successfully printed!");
                 }
             }
@@ -201,8 +196,8 @@ namespace LormeDor.Plugins.CalleLio
         public static string CreateSpace(string firstword, string secondword)
         {
             int width = AppSettings.Default.CheckWidthInCharacters;
-            int firstwordsize = firstword.Count() + secondword.Count();
-            width = width - firstwordsize;
+            int textLength = firstword.Count() + secondword.Count();
+            width = width - textLength;
             if (width > 0)
                 return new string(' ', width);
             else return "\n";
