@@ -13,8 +13,6 @@ namespace LormeDor.Plugins.CalleLio.DTO
         {
             PrimaryAccountNumber = jsonResult.PrimaryAccountNumber;
             
-            PrimaryAccountNumber = jsonResult.PrimaryAccountNumber;
-            
             try
             {
                 // The scheme is the third '|' field of CardAcceptorName; a null value or fewer
