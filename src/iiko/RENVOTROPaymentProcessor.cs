@@ -225,12 +225,12 @@ namespace LormeDor.Plugins.CalleLio.iiko
                     // is printed.
                     _ = ChequeTaskProcessor.GetTextFromHtml(jsonResult.HtmlReceiptForRetailer);
 
-                    var printer_ = PluginContext.Operations.TryGetReceiptChequePrinter();
-                    ChequeTaskProcessor.PrintCheque(receiptCustomerText, printer_);
+                    var chequePrinter = PluginContext.Operations.TryGetReceiptChequePrinter();
+                    ChequeTaskProcessor.PrintCheque(receiptCustomerText, chequePrinter);
 
                     Thread.Sleep(1000);
 
-                    var currentOrder = PluginContext.Operations.GetOrderById(order.Id);
+                    PluginContext.Operations.GetOrderById(order.Id);
 
                     PluginContext.Log.Info($@"Added payment sum. OrderId '{order.Id}'. OrderNumber '{order.Number}'. Sum '{sum}'.");
                     // Cleared so the next payment cannot reuse this approval.
