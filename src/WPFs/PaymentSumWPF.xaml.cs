@@ -36,11 +36,11 @@ namespace LormeDor.Plugins.CalleLio.WPFs
             });
         }
 
-        private void BtnCheckUser_Click(object sender, RoutedEventArgs e)
+        private void BtnOk_Click(object sender, RoutedEventArgs e)
         {
             // Parsing follows the current culture. Input that cannot be parsed sets the sum to 0
             // instead of keeping the earlier value.
-            if (decimal.TryParse(login.Text, out decimal parsedValue))
+            if (decimal.TryParse(paymentSumBox.Text, out decimal parsedValue))
             {
                 RENVOTROPaymentProcessor.PaymentSum = parsedValue;
             }

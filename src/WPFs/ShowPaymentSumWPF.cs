@@ -11,13 +11,13 @@ namespace LormeDor.Plugins.CalleLio.WPFs
             // closes.
             UiDispatcher.DispatcherCallback(() =>
             {
-                var philosopherPopup = new PaymentSumWPF(obj)
+                var paymentSumPopup = new PaymentSumWPF(obj)
                 {
                     AllowsTransparency = true,
                     Owner = null,
                     Topmost = true
                 };
-                philosopherPopup.ShowDialog();
+                paymentSumPopup.ShowDialog();
             });
         }
     }
